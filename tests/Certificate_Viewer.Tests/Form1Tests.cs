@@ -145,8 +145,9 @@ namespace Certificate_Viewer.Tests
             .Where(file => !file.EndsWith("damaged.pem")).Select(file =>
             {
                 var certificate = new X509Certificate2(file);
+                string Date(DateTime date) => date.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss 'UTC'");
                 return string.Join("|", Path.GetFileNameWithoutExtension(file), certificate.Thumbprint, Path.GetFileName(Path.GetDirectoryName(file)),
-                    certificate.NotBefore.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss UTC"), certificate.NotAfter.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss UTC"));
+                    Date(certificate.NotBefore), Date(certificate.NotAfter));
             }).OrderBy(row => row).ToArray();
 
         [Fact]
