@@ -4,7 +4,7 @@
 //   GET  /mgmt/config/DOMAIN/CryptoCertificate  the CryptoCertificate objects of a domain: one PEM file each
 //   POST /mgmt/actionqueue/DOMAIN               ViewCertificateDetails: fingerprint and dates read from the object's file
 // Every call needs the configured user and password (HTTP Basic) or a client certificate.
-// Settings, on the command line: --data FOLDER --port 5554 --user admin --password admin
+// Settings, on the command line: --data FOLDER --port 5554 --user admin --password admin --certificate FILE.pem
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -18,10 +18,19 @@ int port = int.Parse(builder.Configuration["port"] ?? "5554");
 string user = builder.Configuration["user"] ?? "admin";
 string password = builder.Configuration["password"] ?? "admin";
 
-// A self-signed server certificate, made at every start
-using RSA key = RSA.Create(2048);
-var serverCertificate = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
-    .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));
+// A self-signed server certificate, made at the first start and kept in CERTIFICATE.pem, its key beside it
+// in CERTIFICATE.key: Certificate Viewer connects only once the certificate is trusted
+string certificate = builder.Configuration["certificate"] ?? Path.Combine(AppContext.BaseDirectory, "localhost.pem");
+string privateKey = Path.ChangeExtension(certificate, ".key");
+if (!File.Exists(certificate))
+{
+    using RSA key = RSA.Create(2048);
+    using var created = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+        .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));
+    File.WriteAllText(privateKey, key.ExportPkcs8PrivateKeyPem());
+    File.WriteAllText(certificate, created.ExportCertificatePem());
+}
+var serverCertificate = X509Certificate2.CreateFromPemFile(certificate, privateKey);
 
 builder.WebHost.ConfigureKestrel(kestrel => kestrel.ListenLocalhost(port, listen => listen.UseHttps(https =>
 {
@@ -41,11 +50,13 @@ app.Use(async (context, next) =>
         await Json(Error("Authentication failed"), 401).ExecuteAsync(context);
 });
 
-app.MapGet("/mgmt/domains/config/", () => Json(new JsonObject
+// Like the appliance, a single domain or object is answered as an object rather than an array
+app.MapGet("/mgmt/domains/config/", () =>
 {
-    ["domain"] = new JsonArray(Directory.GetDirectories(data).Order()
-        .Select(folder => (JsonNode)new JsonObject { ["name"] = Path.GetFileName(folder) }).ToArray())
-}));
+    var domains = Directory.GetDirectories(data).Order()
+        .Select(folder => (JsonNode)new JsonObject { ["name"] = Path.GetFileName(folder) }).ToArray();
+    return Json(new JsonObject { ["domain"] = domains.Length == 1 ? domains[0] : new JsonArray(domains) });
+});
 
 app.MapGet("/mgmt/config/{domain}/CryptoCertificate", (string domain) =>
 {
