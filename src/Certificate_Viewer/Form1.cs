@@ -70,10 +70,10 @@ namespace Certificate_Viewer
 
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://" + DP_IP + ":" + cmbPort.Text + "/mgmt/domains/config/");
 
-            // Need to configure the request to accept any server certificate
-            request.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(delegate
+            // Accept the server certificate only if it is trusted and issued to the host
+            request.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(delegate (object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors)
             {
-                return true;
+                return errors == SslPolicyErrors.None;
             });
 
             // Set request type
@@ -126,7 +126,7 @@ namespace Certificate_Viewer
             StreamReader reader = new StreamReader(response.GetResponseStream());
             responseFromServer = reader.ReadToEnd();
             dynamic jsonResult = JToken.Parse(responseFromServer);
-            foreach (var dp in ((JArray)jsonResult.domain).Children())
+            foreach (var dp in (jsonResult.domain as JArray ?? new JArray(jsonResult.domain)).Children())
             {
                 JProperty jpn = dp.Children<JProperty>().FirstOrDefault(x => x.Name == "name");
                 DP_Domains.Add(jpn.Value.ToString());
@@ -144,10 +144,10 @@ namespace Certificate_Viewer
 
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://" + DP_IP + ":" + cmbPort.Text + "/mgmt/config/" + domain + "/CryptoCertificate");
 
-            // Need to configure the request to accept any server certificate
-            request.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(delegate
+            // Accept the server certificate only if it is trusted and issued to the host
+            request.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(delegate (object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors)
             {
-                return true;
+                return errors == SslPolicyErrors.None;
             });
 
             // Set request type
@@ -234,10 +234,10 @@ namespace Certificate_Viewer
 
                 HttpWebRequest cryptorequest = (HttpWebRequest)WebRequest.Create("https://" + DP_IP + ":" + cmbPort.Text + "/mgmt/actionqueue/" + domain);
 
-                // Need to configure the request to accept any server certificate
-                cryptorequest.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(delegate
+                // Accept the server certificate only if it is trusted and issued to the host
+                cryptorequest.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(delegate (object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors)
                 {
-                    return true;
+                    return errors == SslPolicyErrors.None;
                 });
 
                 // Set request type
@@ -260,23 +260,22 @@ namespace Certificate_Viewer
                     }
                 }
 
-                using (Stream cryptostream = cryptorequest.GetRequestStream())
-                using (StreamWriter cryptowriter = new StreamWriter(cryptostream))
-                {
-                    cryptowriter.Write(jsonCryptoView);
-                }
-
-                // Get the response from the request and put into a stream
+                // Send the request and get the response from it into a stream
                 try
                 {
+                    using (Stream cryptostream = cryptorequest.GetRequestStream())
+                    using (StreamWriter cryptowriter = new StreamWriter(cryptostream))
+                    {
+                        cryptowriter.Write(jsonCryptoView);
+                    }
 
                     CryptoResponse = cryptorequest.GetResponse();
                 }
 
                 catch (WebException WebException)
                 {
-                    // Convert the exception response into a Stream and then load into Object
-                    var jResult = JObject.Parse(new StreamReader(WebException.Response.GetResponseStream()).ReadToEnd());
+                    // Convert the exception response into a Stream and then load into Object; a failed connection has none
+                    var jResult = WebException.Response == null ? new JObject(new JProperty("error", WebException.Message)) : JObject.Parse(new StreamReader(WebException.Response.GetResponseStream()).ReadToEnd());
                     ListViewItem listItemWithError = new ListViewItem("ERROR: " + jsonc);
                     counter++;
                     ToolTip ToolTip1 = new ToolTip();
@@ -344,8 +343,9 @@ namespace Certificate_Viewer
         {
             listView1.Items.Clear();
             DP_Domains.Clear();
+            counter = 0;
 
-            if (string.IsNullOrEmpty(cmbCertificates.Text)) { return; }
+            if (!basicAuth && string.IsNullOrEmpty(cmbCertificates.Text)) { return; }
             if (string.IsNullOrEmpty(cmbIP.Text)) { return; }
 
             if (!basicAuth)

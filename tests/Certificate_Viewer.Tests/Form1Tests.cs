@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
@@ -16,19 +17,20 @@ namespace Certificate_Viewer.Tests
 {
     // Starts the DataPower stand-in on a free loopback port with a copy of its sample data, plus an
     // object that is not a certificate, and points Mono's CurrentUser stores at a temporary folder
-    // that holds one client certificate.
+    // that holds one client certificate and trusts the stand-in's server certificate.
     public sealed class Appliance : IDisposable
     {
         public readonly string Root = Path.Combine(Path.GetTempPath(), "certificate-viewer-" + Guid.NewGuid().ToString("N"));
         public readonly string Port;
-        readonly Process stub;
+        readonly string stubs;
+        readonly List<Process> started = new List<Process>();
 
         public Appliance()
         {
             string repository = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(repository, "stubs")))
                 repository = Path.GetDirectoryName(repository.TrimEnd(Path.DirectorySeparatorChar));
-            string stubs = Path.Combine(repository, "stubs", "DataPower");
+            stubs = Path.Combine(repository, "stubs", "DataPower");
 
             foreach (string file in Directory.GetFiles(Path.Combine(stubs, "data"), "*", SearchOption.AllDirectories))
             {
@@ -46,17 +48,34 @@ namespace Certificate_Viewer.Tests
             // As Program does before it creates Form1
             ServicePointManager.DefaultConnectionLimit = int.MaxValue;
 
+            Port = Start(Path.Combine(Root, "data"));
+            Run("cert-sync", "--user localhost.pem");
+        }
+
+        // Another stand-in, with the same server certificate: its port
+        public string Start(string data)
+        {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            Port = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
+            string port = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
             listener.Stop();
             string dll = Directory.GetFiles(Path.Combine(stubs, "bin"), "DataPower.dll", SearchOption.AllDirectories).First();
-            stub = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --data \"{Path.Combine(Root, "data")}\" --port {Port} --Logging:LogLevel:Default=Warning") { UseShellExecute = false });
+            started.Add(Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --data \"{data}\" --port {port} --certificate \"{Path.Combine(Root, "localhost.pem")}\" --Logging:LogLevel:Default=Warning") { UseShellExecute = false }));
             for (int i = 0; ; i++)
             {
-                try { using (new TcpClient("localhost", int.Parse(Port))) break; }
+                try { using (new TcpClient("localhost", int.Parse(port))) return port; }
                 catch (SocketException) when (i < 100) { Thread.Sleep(200); }
             }
+        }
+
+        // A data folder NAME holding a copy of the sample domain "default" alone
+        public string OneDomain(string name)
+        {
+            string domain = Path.Combine(Root, name, "default");
+            Directory.CreateDirectory(domain);
+            foreach (string file in Directory.GetFiles(Path.Combine(Root, "data", "default")))
+                File.Copy(file, Path.Combine(domain, Path.GetFileName(file)));
+            return Path.GetDirectoryName(domain);
         }
 
         // Mono can't use a private key of which a value has a leading zero byte: make another until it takes one
@@ -91,8 +110,11 @@ namespace Certificate_Viewer.Tests
 
         public void Dispose()
         {
-            stub.Kill();
-            stub.WaitForExit();
+            foreach (var stub in started.Where(stub => !stub.HasExited))
+            {
+                stub.Kill();
+                stub.WaitForExit();
+            }
             Directory.Delete(Root, true);
         }
     }
@@ -119,11 +141,30 @@ namespace Certificate_Viewer.Tests
             return ((ToolTip)events[key].GetInvocationList().Last().Target).GetToolTip(control);
         }
 
-        Form1 View(string host, string user = null, string password = null, int certificate = 0)
+        // A port that forwards the first CONNECTIONS connections to the stand-in's PORT, then refuses connections
+        static string Forward(string port, int connections)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                for (int i = 0; i < connections; i++)
+                {
+                    var client = listener.AcceptTcpClient();
+                    var server = new TcpClient("localhost", int.Parse(port));
+                    client.GetStream().CopyToAsync(server.GetStream());
+                    server.GetStream().CopyToAsync(client.GetStream());
+                }
+                listener.Stop();
+            }).Start();
+            return ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
+        }
+
+        Form1 View(string host, string user = null, string password = null, int certificate = 0, string port = null)
         {
             var form = new Form1();
             Get<TextBox>(form, "cmbIP").Text = host;
-            Get<TextBox>(form, "cmbPort").Text = appliance.Port;
+            Get<TextBox>(form, "cmbPort").Text = port ?? appliance.Port;
             Get<ComboBox>(form, "cmbCertificates").SelectedIndex = certificate;
             if (user != null)
             {
@@ -132,7 +173,7 @@ namespace Certificate_Viewer.Tests
                 Get<TextBox>(form, "txtPassword").Text = password;
             }
             // Mono reuses a connection whatever client certificate it was opened with: each View starts with none
-            ServicePointManager.FindServicePoint(new Uri("https://localhost:" + appliance.Port)).CloseConnectionGroup("");
+            ServicePointManager.FindServicePoint(new Uri("https://localhost:" + (port ?? appliance.Port))).CloseConnectionGroup("");
             Click(form, "button1_Click");
             return form;
         }
@@ -172,6 +213,14 @@ namespace Certificate_Viewer.Tests
             Assert.Equal("?", Get<Label>(form, "lblError").Text);
             Assert.StartsWith("1 Errors : ", ToolTipOf(Get<Label>(form, "lblError")));
             Assert.True(Get<Button>(form, "btnexport").Enabled);
+
+            // Viewed again, the failing object is counted once
+            Click(form, "button1_Click");
+            Assert.StartsWith("1 Errors : ", ToolTipOf(Get<Label>(form, "lblError")));
+
+            // An appliance with one domain answers it as an object rather than an array
+            string port = appliance.Start(appliance.OneDomain("one"));
+            Assert.Equal(Certificates().Where(row => row.Contains("|default|")), Rows(View("localhost", "admin", "admin", port: port)));
         }
 
         [Fact]
@@ -198,6 +247,17 @@ namespace Certificate_Viewer.Tests
             Assert.Equal(Color.Red, label.ForeColor);
             Assert.Contains("401", ToolTipOf(label));
             Assert.Empty(Rows(refused));
+
+            // The server certificate is issued to localhost
+            var impostor = View("127.0.0.1", "admin", "admin");
+            Assert.Equal("Error", Get<Label>(impostor, "lblError").Text);
+            Assert.Empty(Rows(impostor));
+
+            // An appliance that stops after it has listed the objects of its one domain: the connections for
+            // their details are refused, and each object is counted
+            var stopped = View("localhost", "admin", "admin", port: Forward(appliance.Start(appliance.OneDomain("stopping")), 2));
+            Assert.Empty(Rows(stopped));
+            Assert.StartsWith("2 Errors : ", ToolTipOf(Get<Label>(stopped, "lblError")));
 
             var idle = View("", "admin", "admin");
             Assert.Equal("?", Get<Label>(idle, "lblError").Text);
