@@ -17,11 +17,13 @@ namespace Certificate_Viewer.Tests
 {
     // Starts the DataPower stand-in on a free loopback port with a copy of its sample data, plus an
     // object that is not a certificate, and points Mono's CurrentUser stores at a temporary folder
-    // that holds one client certificate and trusts the stand-in's server certificate.
+    // that holds one client certificate and trusts the stand-in's server certificate. A second stand-in
+    // holds a copy of the domain "default" alone.
     public sealed class Appliance : IDisposable
     {
         public readonly string Root = Path.Combine(Path.GetTempPath(), "certificate-viewer-" + Guid.NewGuid().ToString("N"));
         public readonly string Port;
+        public readonly string OneDomainPort;
         readonly string stubs;
         readonly List<Process> started = new List<Process>();
 
@@ -50,10 +52,16 @@ namespace Certificate_Viewer.Tests
 
             Port = Start(Path.Combine(Root, "data"));
             Run("cert-sync", "--user localhost.pem");
+
+            string one = Path.Combine(Root, "one", "default");
+            Directory.CreateDirectory(one);
+            foreach (string file in Directory.GetFiles(Path.Combine(Root, "data", "default")))
+                File.Copy(file, Path.Combine(one, Path.GetFileName(file)));
+            OneDomainPort = Start(Path.GetDirectoryName(one));
         }
 
-        // Another stand-in, with the same server certificate: its port
-        public string Start(string data)
+        // A stand-in on a free port, with the same server certificate: its port
+        string Start(string data)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -66,16 +74,6 @@ namespace Certificate_Viewer.Tests
                 try { using (new TcpClient("localhost", int.Parse(port))) return port; }
                 catch (SocketException) when (i < 100) { Thread.Sleep(200); }
             }
-        }
-
-        // A data folder NAME holding a copy of the sample domain "default" alone
-        public string OneDomain(string name)
-        {
-            string domain = Path.Combine(Root, name, "default");
-            Directory.CreateDirectory(domain);
-            foreach (string file in Directory.GetFiles(Path.Combine(Root, "data", "default")))
-                File.Copy(file, Path.Combine(domain, Path.GetFileName(file)));
-            return Path.GetDirectoryName(domain);
         }
 
         // Mono can't use a private key of which a value has a leading zero byte: make another until it takes one
@@ -110,7 +108,7 @@ namespace Certificate_Viewer.Tests
 
         public void Dispose()
         {
-            foreach (var stub in started.Where(stub => !stub.HasExited))
+            foreach (var stub in started)
             {
                 stub.Kill();
                 stub.WaitForExit();
@@ -162,9 +160,10 @@ namespace Certificate_Viewer.Tests
 
         Form1 View(string host, string user = null, string password = null, int certificate = 0, string port = null)
         {
+            port = port ?? appliance.Port;
             var form = new Form1();
             Get<TextBox>(form, "cmbIP").Text = host;
-            Get<TextBox>(form, "cmbPort").Text = port ?? appliance.Port;
+            Get<TextBox>(form, "cmbPort").Text = port;
             Get<ComboBox>(form, "cmbCertificates").SelectedIndex = certificate;
             if (user != null)
             {
@@ -173,7 +172,7 @@ namespace Certificate_Viewer.Tests
                 Get<TextBox>(form, "txtPassword").Text = password;
             }
             // Mono reuses a connection whatever client certificate it was opened with: each View starts with none
-            ServicePointManager.FindServicePoint(new Uri("https://localhost:" + (port ?? appliance.Port))).CloseConnectionGroup("");
+            ServicePointManager.FindServicePoint(new Uri("https://localhost:" + port)).CloseConnectionGroup("");
             Click(form, "button1_Click");
             return form;
         }
@@ -219,8 +218,7 @@ namespace Certificate_Viewer.Tests
             Assert.StartsWith("1 Errors : ", ToolTipOf(Get<Label>(form, "lblError")));
 
             // An appliance with one domain answers it as an object rather than an array
-            string port = appliance.Start(appliance.OneDomain("one"));
-            Assert.Equal(Certificates().Where(row => row.Contains("|default|")), Rows(View("localhost", "admin", "admin", port: port)));
+            Assert.Equal(Certificates().Where(row => row.Contains("|default|")), Rows(View("localhost", "admin", "admin", port: appliance.OneDomainPort)));
         }
 
         [Fact]
@@ -255,7 +253,7 @@ namespace Certificate_Viewer.Tests
 
             // An appliance that stops after it has listed the objects of its one domain: the connections for
             // their details are refused, and each object is counted
-            var stopped = View("localhost", "admin", "admin", port: Forward(appliance.Start(appliance.OneDomain("stopping")), 2));
+            var stopped = View("localhost", "admin", "admin", port: Forward(appliance.OneDomainPort, 2));
             Assert.Empty(Rows(stopped));
             Assert.StartsWith("2 Errors : ", ToolTipOf(Get<Label>(stopped, "lblError")));
 
