@@ -272,10 +272,10 @@ namespace Certificate_Viewer
                     CryptoResponse = cryptorequest.GetResponse();
                 }
 
-                catch (WebException WebException)
+                catch (WebException WebEx)
                 {
                     // Convert the exception response into a Stream and then load into Object; a failed connection has none
-                    var jResult = WebException.Response == null ? new JObject(new JProperty("error", WebException.Message)) : JObject.Parse(new StreamReader(WebException.Response.GetResponseStream()).ReadToEnd());
+                    var jResult = WebEx.Response == null ? new JObject(new JProperty("error", WebEx.Message)) : JObject.Parse(new StreamReader(WebEx.Response.GetResponseStream()).ReadToEnd());
                     ListViewItem listItemWithError = new ListViewItem("ERROR: " + jsonc);
                     counter++;
                     ToolTip ToolTip1 = new ToolTip();
