@@ -41,8 +41,8 @@ namespace Certificate_Viewer
             this.lblHttps = new System.Windows.Forms.Label();
             this.portLabel = new System.Windows.Forms.Label();
             this.btnexport = new System.Windows.Forms.Button();
-            this.cmbIP = new System.Windows.Forms.TextBox();
-            this.cmbPort = new System.Windows.Forms.TextBox();
+            this.txtIP = new System.Windows.Forms.TextBox();
+            this.txtPort = new System.Windows.Forms.TextBox();
             this.chkBasicAuth = new System.Windows.Forms.CheckBox();
             this.txtUsername = new System.Windows.Forms.TextBox();
             this.txtPassword = new System.Windows.Forms.TextBox();
@@ -162,20 +162,20 @@ namespace Certificate_Viewer
             this.btnexport.UseVisualStyleBackColor = true;
             this.btnexport.Click += new System.EventHandler(this.btnexport_Click);
             // 
-            // cmbIP
+            // txtIP
             // 
-            this.cmbIP.BackColor = System.Drawing.SystemColors.Window;
-            this.cmbIP.Location = new System.Drawing.Point(52, 12);
-            this.cmbIP.Name = "cmbIP";
-            this.cmbIP.Size = new System.Drawing.Size(126, 20);
-            this.cmbIP.TabIndex = 1;
+            this.txtIP.BackColor = System.Drawing.SystemColors.Window;
+            this.txtIP.Location = new System.Drawing.Point(52, 12);
+            this.txtIP.Name = "txtIP";
+            this.txtIP.Size = new System.Drawing.Size(126, 20);
+            this.txtIP.TabIndex = 1;
             // 
-            // cmbPort
+            // txtPort
             // 
-            this.cmbPort.Location = new System.Drawing.Point(185, 12);
-            this.cmbPort.Name = "cmbPort";
-            this.cmbPort.Size = new System.Drawing.Size(80, 20);
-            this.cmbPort.TabIndex = 2;
+            this.txtPort.Location = new System.Drawing.Point(185, 12);
+            this.txtPort.Name = "txtPort";
+            this.txtPort.Size = new System.Drawing.Size(80, 20);
+            this.txtPort.TabIndex = 2;
             // 
             // chkBasicAuth
             // 
@@ -215,8 +215,8 @@ namespace Certificate_Viewer
             this.Controls.Add(this.txtPassword);
             this.Controls.Add(this.txtUsername);
             this.Controls.Add(this.chkBasicAuth);
-            this.Controls.Add(this.cmbPort);
-            this.Controls.Add(this.cmbIP);
+            this.Controls.Add(this.txtPort);
+            this.Controls.Add(this.txtIP);
             this.Controls.Add(this.btnexport);
             this.Controls.Add(this.portLabel);
             this.Controls.Add(this.lblHttps);
@@ -246,8 +246,8 @@ namespace Certificate_Viewer
         private System.Windows.Forms.Label portLabel;
         private System.Windows.Forms.ColumnHeader Domain;
         private System.Windows.Forms.Button btnexport;
-        private System.Windows.Forms.TextBox cmbIP;
-        private System.Windows.Forms.TextBox cmbPort;
+        private System.Windows.Forms.TextBox txtIP;
+        private System.Windows.Forms.TextBox txtPort;
         private System.Windows.Forms.CheckBox chkBasicAuth;
         private System.Windows.Forms.TextBox txtUsername;
         private System.Windows.Forms.TextBox txtPassword;

@@ -68,7 +68,7 @@ namespace Certificate_Viewer
             WebResponse response = null;
             string responseFromServer;
 
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://" + DP_IP + ":" + cmbPort.Text + "/mgmt/domains/config/");
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://" + DP_IP + ":" + txtPort.Text + "/mgmt/domains/config/");
 
             // Accept the server certificate only if it is trusted and issued to the host
             request.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(delegate (object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors)
@@ -142,7 +142,7 @@ namespace Certificate_Viewer
             WebResponse response = null;
             string responseFromServer = string.Empty;
 
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://" + DP_IP + ":" + cmbPort.Text + "/mgmt/config/" + domain + "/CryptoCertificate");
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://" + DP_IP + ":" + txtPort.Text + "/mgmt/config/" + domain + "/CryptoCertificate");
 
             // Accept the server certificate only if it is trusted and issued to the host
             request.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(delegate (object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors)
@@ -232,7 +232,7 @@ namespace Certificate_Viewer
                 WebResponse CryptoResponse = null;
                 string responseFromCryptoRequest = string.Empty;
 
-                HttpWebRequest cryptorequest = (HttpWebRequest)WebRequest.Create("https://" + DP_IP + ":" + cmbPort.Text + "/mgmt/actionqueue/" + domain);
+                HttpWebRequest cryptorequest = (HttpWebRequest)WebRequest.Create("https://" + DP_IP + ":" + txtPort.Text + "/mgmt/actionqueue/" + domain);
 
                 // Accept the server certificate only if it is trusted and issued to the host
                 cryptorequest.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback(delegate (object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors)
@@ -346,11 +346,11 @@ namespace Certificate_Viewer
             counter = 0;
 
             if (!basicAuth && string.IsNullOrEmpty(cmbCertificates.Text)) { return; }
-            if (string.IsNullOrEmpty(cmbIP.Text)) { return; }
+            if (string.IsNullOrEmpty(txtIP.Text)) { return; }
 
             if (!basicAuth)
             {
-                if (string.IsNullOrEmpty(cmbPort.Text)) { return; }
+                if (string.IsNullOrEmpty(txtPort.Text)) { return; }
 
             }
             else
@@ -362,7 +362,7 @@ namespace Certificate_Viewer
             }
             Cursor.Current = Cursors.WaitCursor;
            
-            DP_IP = cmbIP.Text;
+            DP_IP = txtIP.Text;
             getDomains();
 
             foreach (string domain in DP_Domains)

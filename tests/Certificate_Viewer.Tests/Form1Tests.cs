@@ -162,8 +162,8 @@ namespace Certificate_Viewer.Tests
         {
             port = port ?? appliance.Port;
             var form = new Form1();
-            Get<TextBox>(form, "cmbIP").Text = host;
-            Get<TextBox>(form, "cmbPort").Text = port;
+            Get<TextBox>(form, "txtIP").Text = host;
+            Get<TextBox>(form, "txtPort").Text = port;
             Get<ComboBox>(form, "cmbCertificates").SelectedIndex = certificate;
             if (user != null)
             {
